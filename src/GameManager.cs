@@ -693,7 +693,10 @@ namespace ShootOut {
 								player.SetControlled(false);
 								opponent.SetControlled(true);
 								opponent.SetName(connectForm.GetPlayerName());
+								opponent.SetImage(System.Drawing.Image.FromFile(connectForm.GetAvatar()));
+								opponent.SetGlowImage(System.Drawing.Image.FromFile(connectForm.GetAvatar().Replace(".png", "glow.png")));
 								connection.Send("/nick 2 " + opponent.GetName());
+								connection.Send("/avatar 2 " + connectForm.GetAvatar());
 								this.CompleteGameStart();
 								mainForm.DisplayWeapons(player.GetWeaponNames());
 								break;
