@@ -147,7 +147,7 @@ namespace ShootOut {
 				this.EnableButtons(false);
 				statusLabel.Text = "Connected, waiting for the host to start...";
 			} else {
-				statusLabel.Text = "Could not connect to " + hostBox.Text + ": nobody hosts a game there.";
+				statusLabel.Text = "Could not connect to " + hostBox.Text + ": no game is hosted there.";
 			}
 		}
 
