@@ -53,6 +53,7 @@ namespace ShootOut {
 			for (int i = 0; i < fields.Length; i++) {
 				Label label = new Label();
 				label.Text = captions[i];
+				fields[i].Name = captions[i];
 				label.SetBounds(10, 13 + i * 30, 90, 20);
 				fields[i].SetBounds(100, 10 + i * 30, 220, 24);
 				this.Controls.Add(label);
@@ -68,6 +69,7 @@ namespace ShootOut {
 			hostButton = this.AddButton("Host game", 115, new EventHandler(hostButton_Click));
 			joinButton = this.AddButton("Join game", 220, new EventHandler(joinButton_Click));
 			statusLabel = new Label();
+			statusLabel.Name = "Status";
 			statusLabel.SetBounds(10, 165, 310, 30);
 			this.Controls.Add(statusLabel);
 			game.GetConnection().NewConnection += new Connection.NewConnectionHandler(Connection_NewConnection);
