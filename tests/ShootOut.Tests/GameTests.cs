@@ -14,7 +14,7 @@ namespace ShootOut.Tests {
 		/// <summary>
 		/// Starts a local game: Player 1 picks Longbow, Knife and Medicine, Player 2 Battle Axe, Sniper Rifle and Weapon Ticket
 		/// </summary>
-		private static Gui Local() {
+		internal static Gui Local() {
 			return Gui.StartLocal("Longbow", "Knife", "Medicine", "Battle Axe", "Sniper Rifle", "Weapon Ticket");
 		}
 

@@ -15,6 +15,9 @@ namespace ShootOut.Tests {
 	/// </summary>
 	public class Gui {
 
+		// The copy in play: the one before it is hidden, as the drawing library takes one thread at a time
+		private static Gui running;
+
 		public GameManager Game;
 		public ConnectForm Connect;
 		public MainForm Main;
@@ -24,6 +27,12 @@ namespace ShootOut.Tests {
 		/// </summary>
 		public Gui() {
 			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+			// Mono's X input method is not safe for two threads that make windows
+			Environment.SetEnvironmentVariable("MONO_WINFORMS_XIM_STYLE", "disabled");
+			if (running != null) {
+				running.On(() => Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToList().ForEach(f => f.Hide()));
+			}
+			running = this;
 			HashSet<Form> before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
 			Thread thread = new Thread(() => {
 				Game = new GameManager();
