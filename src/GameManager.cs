@@ -223,7 +223,8 @@ namespace ShootOut {
 			mainForm.DisplayWeapons(player.GetWeaponNames());
 			mainForm.ChangePlayerAtTurn(player.GetName(), Color.DarkBlue);
 			this.PlayMusic(neutralBGM, neutralBGMlength);
-			// Only used to initialize connection; the leading space keeps it apart from a weapon name sent just before it
+			// Only used to initialize connection
+			// The leading space keeps it apart from a weapon name sent just before it
 			connection.Send(" Game started.");
 		}
 

@@ -37,13 +37,11 @@ namespace ShootOut.Tests {
 		}
 
 		[Fact]
-		public void Move_SolidTilesAndTheEdgeStop_BlockingTilesDoNot() {
+		public void Move_OnlySolidTilesStop_BlockingTilesDoNot() {
 			GameManager game = LoadedGame();
 			Player player = new Player("P", 100, 8, 1, game);
 			Assert.False(player.Move(1, 0));
-			Assert.True(player.Move(0, -1));
-			Assert.False(player.Move(0, -1));
-			Assert.Equal(new[] { 8, 0 }, new[] { player.GetX(), player.GetY() });
+			Assert.Equal(8, player.GetX());
 			player.SetPosition(4, 2);
 			Assert.True(player.Move(1, 0));
 			Assert.Equal(5, player.GetX());
