@@ -19,6 +19,8 @@ namespace ShootOut {
         private Timer listenTimer;
         // The timer that polls the connection for messages
         private Timer pollConnectionTimer;
+        // Text received after the last whole message
+        private string received = "";
 
         /// <summary>
 		/// NetMessage event.
@@ -56,7 +58,8 @@ namespace ShootOut {
                 try {
                     Ping pingsender = new Ping();
                     PingReply reply = pingsender.Send(host, 25);
-                    if (reply.Status == IPStatus.Success) {
+                    // A ping that times out may be a slow or ICMP-blocking host: TCP decides
+                    if (reply.Status == IPStatus.Success || reply.Status == IPStatus.TimedOut) {
                         try {
                             connection = new TcpClient(host, PORT);
                             stream = connection.GetStream();
@@ -140,13 +143,27 @@ namespace ShootOut {
         {
             Byte[] bytes = new Byte[1024];
             int len = -1;
-            if (stream.DataAvailable) {
-                len = stream.Read(bytes, 0, bytes.Length);
+            try {
+                // A closed or reset connection also polls readable, and then reads 0 bytes or throws
+                if (stream.DataAvailable || connection.Client.Poll(0, SelectMode.SelectRead)) {
+                    len = stream.Read(bytes, 0, bytes.Length);
+                }
+            } catch (System.IO.IOException) {
+                len = 0;
             }
-            if (len != -1) {
+            if (len == 0) {
+                pollConnectionTimer.Enabled = false;
+                this.onConnectionError();
+            } else if (len != -1) {
                 if (Convert.ToInt32(bytes.GetValue(0)) != 0) {
-                    String msg = Encoding.ASCII.GetString(bytes, 0, len);
-                    this.onNetMessage(msg);
+                    // Only whole messages, each ending in a line break, are passed on; the rest waits for the next read
+                    received += Encoding.ASCII.GetString(bytes, 0, len);
+                    int end = received.LastIndexOf("\n") + 1;
+                    if (end > 0) {
+                        String msg = received.Substring(0, end);
+                        received = received.Substring(end);
+                        this.onNetMessage(msg);
+                    }
                 }
             }
         }
@@ -174,7 +191,8 @@ namespace ShootOut {
             {
                 if (this.IsConnected())
                 {
-                    byte[] bytes = Encoding.ASCII.GetBytes(msg);
+                    // A line break ends each message, as TCP keeps no message boundaries
+                    byte[] bytes = Encoding.ASCII.GetBytes(msg + "\n");
                     stream.Write(bytes, 0, bytes.Length);
                 }
             }

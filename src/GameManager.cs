@@ -55,13 +55,13 @@ namespace ShootOut {
 			connection = new Connection();
 			connection.NetMessage += new Connection.NetMessageHandler(Connection_NetMessage);
 			map = new Map(this);
+			musicTimer = new Timer();
+			musicTimer.Enabled = false;
+			musicTimer.Tick += new System.EventHandler(musicTimer_Tick);
 			// Catch exception when initializing music class fails (can and will fail if the required DLL is not found)
 			try {
 				music = new csSound("music/");
 				sound = new csSound("sound/");
-				musicTimer = new Timer();
-				musicTimer.Enabled = false;
-				musicTimer.Tick += new System.EventHandler(musicTimer_Tick);
 			} catch (Exception) {
 				this.ToggleAudio(false);
 			}
@@ -224,8 +224,7 @@ namespace ShootOut {
 			mainForm.ChangePlayerAtTurn(player.GetName(), Color.DarkBlue);
 			this.PlayMusic(neutralBGM, neutralBGMlength);
 			// Only used to initialize connection
-			// The leading space keeps it apart from a weapon name sent just before it
-			connection.Send(" Game started.");
+			connection.Send("Game started.");
 		}
 
 		/// <summary>
@@ -280,6 +279,8 @@ namespace ShootOut {
 		/// <param name="loser">The one who lost</param>
 		private void GameOver(Player winner, Player loser) {
 			Connection_NetMessage("The game is over! " + winner.GetName() + " won!");
+			// The background music must not loop back over the game-over music
+			this.StopMusic();
 			if (!winner.GetControlled()) {
 				this.PlayMusic("BattleLost.mp3");
 			} else {
@@ -621,19 +622,19 @@ namespace ShootOut {
 		/// </summary>
 		/// <param name="message">The message</param>
 		public void Connection_NetMessage(string message) {
-			if (message.IndexOf("/") != message.LastIndexOf("/")) {
-				string[] split = message.Split(new String[] { "/" }, StringSplitOptions.None);
-				if (split.Length > 2) {
-					for (int i = 1; i < split.Length; i++) {
-						Connection_NetMessage("/" + split[i]);
-					}
+			// Network messages each end in a line break; a name or path may hold a slash
+			if (message.IndexOf("\n") != -1) {
+				string[] split = message.Split(new String[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+				for (int i = 0; i < split.Length; i++) {
+					Connection_NetMessage(split[i]);
 				}
 			} else {
 				if (!message.StartsWith("/")) {
 					mainForm.Message(message);
 				} else {
 					if (message != "/") {
-						String[] split = message.Split(new char[] { ' ' });
+						// The last part, a name or path, may hold spaces
+						String[] split = message.Split(new char[] { ' ' }, 3);
 						switch (split[0]) {
 							case "/weapon":
 								switch (split[1]) {

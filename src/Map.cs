@@ -148,10 +148,11 @@ namespace ShootOut
         /// <param name="fileName">The path to the file to open.</param>
         public void LoadMap(string fileName)
         {
+            System.IO.StreamReader sr = null;
             try
             {
                 System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
-                System.IO.StreamReader sr = new System.IO.StreamReader(fs);
+                sr = new System.IO.StreamReader(fs);
 
                 // The first line must be a version number. A non-number throws and is reported by
                 // the outer catch.
@@ -327,13 +328,11 @@ namespace ShootOut
                 // handler then wraps again.
                 try
                 {
-                    height = rows;
-                    width = columns;
                     // Indexed [x, y], so the first dimension is the column count.
-                    tiles = new Tile[columns, rows];
-                    for (int y = 0; y < height; y++)
+                    Tile[,] newtiles = new Tile[columns, rows];
+                    for (int y = 0; y < rows; y++)
                     {
-                        for (int x = 0; x < width; x++)
+                        for (int x = 0; x < columns; x++)
                         {
                             // A character with no [tile] definition keeps this zeroed struct,
                             // whose graphic is null rather than the default tile graphic.
@@ -349,12 +348,15 @@ namespace ShootOut
                             }
                             // Every tile loads its own Image, even when many tiles share one
                             // graphic file.
-                            tiles[x, y] = new Tile(properties.solid, properties.block, Image.FromFile(properties.graphic), properties.tileevent, game);
+                            newtiles[x, y] = new Tile(properties.solid, properties.block, Image.FromFile(properties.graphic), properties.tileevent, game);
                         }
                     }
 
-                    // Start positions and music change only after every tile has been built, so a
-                    // failed build keeps the previous ones.
+                    // The size, tiles, start positions and music change only after every tile has
+                    // been built, so a failed build keeps the previous ones.
+                    height = rows;
+                    width = columns;
+                    tiles = newtiles;
                     Player1DefaultX = player1x;
                     Player1DefaultY = player1y;
                     Player2DefaultX = player2x;
@@ -376,6 +378,14 @@ namespace ShootOut
                 // Every other failure arrives here and is wrapped with its message, including the
                 // version and build errors above.
                 throw new Exception("Problem while loading file. Make sure the file is formatted correctly. Details: " + args.Message);
+            }
+            finally
+            {
+                // Also closes the file when reading it failed
+                if (sr != null)
+                {
+                    sr.Close();
+                }
             }
         }
 

@@ -9,6 +9,8 @@ namespace ShootOut {
 		private Image gfx = Image.FromFile("gfx/box.png");
 		private Image truegfx = Image.FromFile("gfx/box.png");
 		private string tileEvent = "";
+		// The aim picture, loaded at the first Glow and kept for the next ones
+		private Image aimgfx;
 		
 		public Tile(bool solid, bool blocking, Image gfx, string tileevent, GameManager game) {
 			this.solid = solid;
@@ -38,7 +40,10 @@ namespace ShootOut {
 		/// </summary>
 		public void Glow() {
 			truegfx = gfx;
-			gfx = Image.FromFile("gfx/aimtile.png");
+			if (aimgfx == null) {
+				aimgfx = Image.FromFile("gfx/aimtile.png");
+			}
+			gfx = aimgfx;
 		}
 		/// <summary>
 		/// Before any Glow, this sets the box picture.

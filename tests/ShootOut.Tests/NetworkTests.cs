@@ -68,27 +68,32 @@ namespace ShootOut.Tests {
 				Assert.StartsWith("Connected", gui.On(() => status.Text));
 				TcpClient host = listener.AcceptTcpClient();
 				NetworkStream stream = host.GetStream();
-				Send(stream, "/map arena");
+				Send(stream, "/map arena\n");
 				for (int i = 0; i < 3; i++) {
 					gui.Choose("Longbow");
 				}
-				ReadUntil(stream, "/nick 1 Joiner/avatar 1 red.png/startgame/weapon new Longbow/weapon new Longbow/weapon new Longbow Game started.");
-				Send(stream, "/nick 2 Host/avatar 2 blue.png/weapon new Homing/weapon new Knife/weapon new Medicine Game started.");
+				ReadUntil(stream, "/nick 1 Joiner\n/avatar 1 red.png\n/startgame\n/weapon new Longbow\n/weapon new Longbow\n/weapon new Longbow\nGame started.\n");
+				// A name with a space and a slash, an avatar in a folder, and a message split over two reads
+				Send(stream, "/nick 2 AC/DC Host\n/avatar 2 gfx/box.png\n/weapon new Homing Missile\n/weapon new Knife\n/weapon new Medi");
+				Thread.Sleep(300);
+				Send(stream, "cine\nGame started.\n");
 				Player player = gui.Game.GetPlayer();
 				Player opponent = gui.Game.GetOpponent();
-				gui.WaitUntil(() => opponent.GetWeapons().Count == 3 && opponent.GetName() == "Host");
-				Assert.NotNull(gui.Find<MainForm>());
-				Assert.Equal(new[] { Color.FromArgb(205, 0, 0).ToArgb(), Color.Blue.ToArgb() }, new[] { Colour(gui, player), Colour(gui, opponent) });
+				gui.Main = gui.WaitFor(() => gui.Find<MainForm>());
+				gui.WaitUntil(() => opponent.GetWeapons().Count == 3 && gui.Text("log").Contains("Game started."));
+				Assert.Equal(new[] { "AC/DC Host", "Homing Missile", "Medicine" }, new[] { opponent.GetName(), opponent.GetWeapons()[0].GetName(), opponent.GetWeapons()[2].GetName() });
+				Assert.Equal(new[] { Color.FromArgb(205, 0, 0).ToArgb(), Color.FromArgb(153, 153, 153).ToArgb() }, new[] { Colour(gui, player), Colour(gui, opponent) });
 				Assert.Equal(new[] { "???", "???", "???" }, opponent.GetWeaponNames());
 				Assert.Equal(new[] { "Longbow", "Longbow", "Longbow" }, player.GetWeaponNames());
 				gui.On(() => gui.Game.PerformAction(GameManager.PlayerAction.move_right));
-				ReadUntil(stream, "/move 1 0/changeturn");
-				Send(stream, "/startaim 0/shootat 1 4/changeturn");
+				ReadUntil(stream, "/move 1 0\n/changeturn\n");
+				Send(stream, "/startaim 0\n/shootat 1 4\n/changeturn\n");
 				gui.WaitUntil(() => player.GetHP() == 90 && gui.Game.GetPlayerAtTurn() == 1);
 				Assert.Equal(new[] { "???", "???" }, opponent.GetWeaponNames());
 				host.LingerState = new LingerOption(true, 0);
 				host.Close();
-				Thread.Sleep(200);
+				// Told once by the poll of the reset connection, then by the failed send of a step
+				gui.CloseMessageBox();
 				gui.Post(() => gui.Game.PerformAction(GameManager.PlayerAction.move_right));
 				gui.CloseMessageBox();
 			} finally {
@@ -97,7 +102,7 @@ namespace ShootOut.Tests {
 		}
 
 		[Fact]
-		public void B_Host_StartsItsMapWhenAPlayerJoins_AndSendsItsNameAndAvatar() {
+		public void B_Host_StartsItsMapWhenAPlayerJoins_AndSendsItsNameAndAvatar_ClosedConnectionIsTold() {
 			Gui gui = new Gui();
 			gui.On(() => {
 				gui.Get<TextBox>(gui.Connect, "Name").Text = "Host";
@@ -105,16 +110,19 @@ namespace ShootOut.Tests {
 			});
 			TcpClient joiner = new TcpClient("localhost", Connection.PORT);
 			NetworkStream stream = joiner.GetStream();
-			ReadUntil(stream, "/map arena");
+			ReadUntil(stream, "/map arena\n");
 			Assert.NotNull(gui.Find<MainForm>());
-			Send(stream, "/nick 1 Joiner/avatar 1 red.png/startgame");
+			Send(stream, "/nick 1 Joiner\n/avatar 1 red.png\n/startgame\n");
 			for (int i = 0; i < 3; i++) {
 				gui.Choose("Sniper Rifle");
 			}
-			ReadUntil(stream, "/nick 2 Host/avatar 2 blue.png/weapon new Sniper Rifle/weapon new Sniper Rifle/weapon new Sniper Rifle Game started.");
+			ReadUntil(stream, "/nick 2 Host\n/avatar 2 blue.png\n/weapon new Sniper Rifle\n/weapon new Sniper Rifle\n/weapon new Sniper Rifle\nGame started.\n");
 			Assert.Equal(new[] { "Joiner", "Host" }, new[] { gui.Game.GetPlayer().GetName(), gui.Game.GetOpponent().GetName() });
 			Assert.Equal(new[] { Color.FromArgb(205, 0, 0).ToArgb(), Color.Blue.ToArgb() }, new[] { Colour(gui, gui.Game.GetPlayer()), Colour(gui, gui.Game.GetOpponent()) });
 			Assert.False(gui.Game.GetPlayer().GetControlled());
+			// A joiner that closes the connection is told, without a send
+			joiner.Close();
+			gui.CloseMessageBox();
 		}
 	}
 

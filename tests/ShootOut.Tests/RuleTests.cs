@@ -33,6 +33,11 @@ namespace ShootOut.Tests {
 			string newer = Path.GetTempFileName();
 			File.WriteAllText(newer, "2\n");
 			Assert.Contains("newer version", Assert.Throws<Exception>(() => map.LoadMap(newer)).Message);
+			// A map that fails to build, here with a row but no tile for it, keeps the map loaded before
+			File.WriteAllText(newer, "1\n[settings]\nrows=\"1\"\n[/settings]\n[map]\n#\n");
+			Assert.Contains("failed to build map", Assert.Throws<Exception>(() => map.LoadMap(newer)).Message);
+			Assert.Equal(new[] { 12, 9 }, new[] { map.GetWidth(), map.GetHeight() });
+			Assert.False(map.GetTile(1, 4).GetSolid());
 			File.Delete(newer);
 		}
 
