@@ -92,7 +92,7 @@ namespace ShootOut.Tests {
 				Assert.Equal(new[] { "???", "???" }, opponent.GetWeaponNames());
 				host.LingerState = new LingerOption(true, 0);
 				host.Close();
-				// Told once by the poll of the reset connection, then by the failed send of a step
+				// Told once by the poll of the lost connection, without a send, then by the failed send of a step
 				gui.CloseMessageBox();
 				gui.Post(() => gui.Game.PerformAction(GameManager.PlayerAction.move_right));
 				gui.CloseMessageBox();
@@ -102,7 +102,7 @@ namespace ShootOut.Tests {
 		}
 
 		[Fact]
-		public void B_Host_StartsItsMapWhenAPlayerJoins_AndSendsItsNameAndAvatar_ClosedConnectionIsTold() {
+		public void B_Host_StartsItsMapWhenAPlayerJoins_AndSendsItsNameAndAvatar() {
 			Gui gui = new Gui();
 			gui.On(() => {
 				gui.Get<TextBox>(gui.Connect, "Name").Text = "Host";
@@ -120,9 +120,6 @@ namespace ShootOut.Tests {
 			Assert.Equal(new[] { "Joiner", "Host" }, new[] { gui.Game.GetPlayer().GetName(), gui.Game.GetOpponent().GetName() });
 			Assert.Equal(new[] { Color.FromArgb(205, 0, 0).ToArgb(), Color.Blue.ToArgb() }, new[] { Colour(gui, gui.Game.GetPlayer()), Colour(gui, gui.Game.GetOpponent()) });
 			Assert.False(gui.Game.GetPlayer().GetControlled());
-			// A joiner that closes the connection is told, without a send
-			joiner.Close();
-			gui.CloseMessageBox();
 		}
 	}
 
