@@ -155,7 +155,7 @@ namespace ShootOut {
                 pollConnectionTimer.Enabled = false;
                 this.onConnectionError();
             } else if (len != -1) {
-                if (Convert.ToInt32(bytes.GetValue(0)) != 0) {
+                if (bytes[0] != 0) {
                     // Only whole messages, each ending in a line break, are passed on; the rest waits for the next read
                     received += Encoding.ASCII.GetString(bytes, 0, len);
                     int end = received.LastIndexOf("\n") + 1;
