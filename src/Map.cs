@@ -337,13 +337,13 @@ namespace ShootOut
                             // A character with no [tile] definition keeps this zeroed struct,
                             // whose graphic is null rather than the default tile graphic.
                             TileProperties properties = new TileProperties();
-                            foreach (TileProperties P in tilePropertiesList)
+                            foreach (TileProperties tileProperties in tilePropertiesList)
                             {
                                 // Substring throws if a row is shorter than columns; extra
                                 // characters at the end of a row are ignored.
-                                if (P.tile.Equals(maparray[y].Substring(x, 1)))
+                                if (tileProperties.tile.Equals(maparray[y].Substring(x, 1)))
                                 {
-                                    properties = P;
+                                    properties = tileProperties;
                                 }
                             }
                             // Every tile loads its own Image, even when many tiles share one
@@ -373,11 +373,11 @@ namespace ShootOut
                 // C# requires this more specific handler to come before the general one.
                 throw new Exception("File not found!");
             }
-            catch (Exception args)
+            catch (Exception ex)
             {
                 // Every other failure arrives here and is wrapped with its message, including the
                 // version and build errors above.
-                throw new Exception("Problem while loading file. Make sure the file is formatted correctly. Details: " + args.Message);
+                throw new Exception("Problem while loading file. Make sure the file is formatted correctly. Details: " + ex.Message);
             }
             finally
             {
